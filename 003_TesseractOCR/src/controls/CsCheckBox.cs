@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+
+namespace TesseractOCR.controls
+{
+    /// <summary>
+    /// チェックボックス：カスタムコントロール
+    /// </summary>
+    public class CsCheckBox : CheckBox
+    {
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        public CsCheckBox()
+        {
+        }
+    }
+}
