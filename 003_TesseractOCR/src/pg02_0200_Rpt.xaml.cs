@@ -7,7 +7,7 @@ using System.Windows.Documents;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using TesseractOCR.controls;
-using TesseractOCR.Common;
+using Common;
 using System.Windows.Input;
 
 namespace TesseractOCR
@@ -135,9 +135,9 @@ namespace TesseractOCR
             /// </summary>
             public void Update()
             {
-                // A Mode other than Add or Update saves nothing. The parameterless constructor
-                // leaves Mode at 0.
-                if (Mode == SolutionCommon.WindowMode.Add)
+                // New inserts and Update updates. The parameterless constructor leaves Mode at 0,
+                // which is New.
+                if (Mode == SolutionCommon.WindowMode.New)
                 {
                     DataBaseAccess ClsSQLite = new DataBaseAccess(SolutionCommon.DbFilePath);
                     // The new ID is fetched and stored in strRptId before the insert, because
@@ -145,6 +145,8 @@ namespace TesseractOCR
                     // F4 handlers pass.
                     this.strRptId = ClsSQLite.GetNewReportId().ToString();
                     InsertReport();
+                    // 登録済みのため、以降の保存は更新
+                    Mode = SolutionCommon.WindowMode.Update;
                 }
                 else if (Mode == SolutionCommon.WindowMode.Update)
                 {

@@ -512,7 +512,7 @@ namespace TesseractOCR
 
                 if (Directory.Exists(parentDir))
                 {
-                    Directory.Delete(parentDir);
+                    Directory.Delete(parentDir, true);
                 }
             }
 

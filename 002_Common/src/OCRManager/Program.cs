@@ -6,7 +6,7 @@ using System.Data.SQLite;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using static OCRManager.Common;
+using Common;
 namespace OCRManager
 {
     class Program

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Navigation;
-using TesseractOCR.modules;
 
 namespace TesseractOCR.controls
 {
