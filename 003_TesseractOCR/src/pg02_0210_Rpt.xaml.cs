@@ -433,6 +433,9 @@ namespace TesseractOCR
             imageSource.EndInit();
 
             this.image.Source = imageSource;
+            // 読取枠を画像のピクセル座標で保存するため、DPI に関わらずピクセルサイズで表示する
+            this.image.Width = imageSource.PixelWidth;
+            this.image.Height = imageSource.PixelHeight;
 
             return true;
         }
@@ -443,15 +446,15 @@ namespace TesseractOCR
         {
             // 元のサイズからわずかに拡大 or 縮小させる
             int directionFlag = isZoom ? 1 : -1; // 大きくするか・小さくするか
-            // Each step is 10% of the current size: 500 grows to 550, then 605, and 500 shrinks to
-            // 450. An unset (NaN) size stays NaN, and the minimum check then never fires.
-            this.Height += this.Height * 0.1 * directionFlag; // 少しだけ大きく... といっても10%
-            this.Width += this.Width * 0.1 * directionFlag;
+            // Each step is 10% of the host window's current size: 600 grows to 660, then 726, and
+            // 600 shrinks to 540.
+            this.BaseWindow.Height += this.BaseWindow.Height * 0.1 * directionFlag; // 少しだけ大きく... といっても10%
+            this.BaseWindow.Width += this.BaseWindow.Width * 0.1 * directionFlag;
             // 最小値に達したなら最小サイズで固定
-            if (this.Height < this.MinHeight || this.Width < this.MinWidth)
+            if (this.BaseWindow.Height < this.BaseWindow.MinHeight || this.BaseWindow.Width < this.BaseWindow.MinWidth)
             {
-                this.Height = this.MinHeight;
-                this.Width = this.MinWidth;
+                this.BaseWindow.Height = this.BaseWindow.MinHeight;
+                this.BaseWindow.Width = this.BaseWindow.MinWidth;
             }
         }
         private void plusButton_Click(object sender, RoutedEventArgs e)
