@@ -52,6 +52,15 @@ namespace TesseractOCR.Tests
         }
 
         [Fact]
+        public void MissingImageGivesStatus8()
+        {
+            using (var folder = new RunFolder())
+            {
+                Assert.Equal("8", RunWorker(folder, "none.png", "01")["txtStatus"]);
+            }
+        }
+
+        [Fact]
         public void WhiteListKeepsOnlyItsCharacters()
         {
             using (var folder = new RunFolder())

@@ -416,11 +416,13 @@ namespace Common
 
                                             //Long（Int64）は読み込み＆DataTableに格納できなかったので，Intにキャスト
                                             case "INT64":
-                                                //Int32
-                                                var tmp = (long)rd[i];
+                                                //Int32（NULLの場合はDBNullのまま）
                                                 // This narrows without overflow checks. For example,
                                                 // 2147483648 becomes -2147483648.
-                                                dataRow[i] = (int)tmp;
+                                                if (rd[i] is long tmp)
+                                                {
+                                                    dataRow[i] = (int)tmp;
+                                                }
                                                 break;
 
                                             case "DOUBLE":

@@ -55,7 +55,7 @@ namespace Common
         {
             string folder = Path.GetDirectoryName(path);
 
-            if (!Directory.Exists(folder))
+            if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder))
             {
                 Directory.CreateDirectory(folder);
             }
@@ -75,7 +75,7 @@ namespace Common
 
             if (File.Exists(path))
             {
-                using (var fs = new FileStream(path, FileMode.Open))
+                using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 using (var br = new BinaryReader(fs))
                 {
                     // 取得できるバイト数

@@ -13,7 +13,7 @@ namespace OCR
     /// <summary>
     /// Worker that processes one T_OCRAction row, picked by the three ids taken from the command
     /// line. It marks the row running, reads text or a barcode, then writes the result and status 9
-    /// back to the same row.
+    /// (8 on an error) back to the same row.
     /// </summary>
     class Program
     {
@@ -158,11 +158,11 @@ namespace OCR
                                 // breaks are cut off; breaks inside the text are kept.
                                 string tmpText = page.GetText().Replace(" ", "").TrimEnd('\r', '\n');
 
-                                // When this is 0, only CRLF pairs are removed. A bare \n that
-                                // Tesseract emits stays in the text.
+                                // When this is 0, every line break is removed, the bare \n that
+                                // Tesseract emits included.
                                 if (config.intReturnEnable == 0)
                                 {
-                                    tmpText = tmpText.Replace(Environment.NewLine, "");
+                                    tmpText = tmpText.Replace("\r", "").Replace("\n", "");
                                 }
 
                                 WriteLog(String.Format("Mean confidence: {0}", page.GetMeanConfidence()));
@@ -178,8 +178,9 @@ namespace OCR
             }
             catch (Exception e)
             {
-                // The error is only logged. The run still reaches UpdateOCRAction, so a failed job
-                // is stored with status 9, a null result and a null confidence.
+                // The error is logged, and UpdateOCRAction stores the row with status 8 (error), a
+                // null result and a null confidence.
+                result.strStatus = "8";
                 Trace.TraceError(e.ToString());
                 WriteLog("Unexpected Error: " + e.Message);
                 WriteLog("Details: ");
@@ -277,8 +278,8 @@ namespace OCR
             BeanSql.Parameters.Add(new DataBaseAccess.SQLPara(("@intItemId"), itemId));
             BeanSql.Parameters.Add(new DataBaseAccess.SQLPara(("@txtResult"), result.strResult));
             BeanSql.Parameters.Add(new DataBaseAccess.SQLPara(("@txtConfidence"), result.strConfidence));
-            // The status is always 9, even after the catch in DoOCR swallowed an error.
-            BeanSql.Parameters.Add(new DataBaseAccess.SQLPara(("@txtStatus"), "9"));
+            // 9 on success, 8 after the catch in DoOCR caught an error.
+            BeanSql.Parameters.Add(new DataBaseAccess.SQLPara(("@txtStatus"), result.strStatus));
             BeanSql.Parameters.Add(new DataBaseAccess.SQLPara(("@txtStartDateTime"), result.dtStart));
             BeanSql.Parameters.Add(new DataBaseAccess.SQLPara(("@txtEndDateTime"), result.dtEnd));
             BeanSqlList.Add(BeanSql);
@@ -307,6 +308,7 @@ namespace OCR
 
             //デコード
             ZXing.Result resultZX = reader.Decode(bmp);
+            bmp.Dispose();
 
             // Decode returns null when no barcode is found. That becomes "", so "nothing found"
             // can't be told apart from an empty barcode.
@@ -354,6 +356,7 @@ namespace OCR
             public DateTime dtEnd { get; set; }
             public string strResult { get; set; }
             public string strConfidence { get; set; }
+            public string strStatus { get; set; } = "9";
 
             /// <summary>
             /// The start time is taken when the result object is created, at the top of DoOCR,
