@@ -406,12 +406,12 @@ namespace Common
                                                 row[i] = sqlDataReader[i];
                                                 break;
                                             case "INT64":
-                                                // A direct unbox to Int64 throws
-                                                // InvalidCastException if the field is DBNull, and
-                                                // the narrowing cast loses values outside the int
-                                                // range.
-                                                Int64 value = (Int64)sqlDataReader[i];
-                                                row[i] = (Int32)value;
+                                                // A DBNull field stays DBNull, and the narrowing cast
+                                                // loses values outside the int range.
+                                                if (sqlDataReader[i] is Int64 value)
+                                                {
+                                                    row[i] = (Int32)value;
+                                                }
                                                 break;
                                             case "DOUBLE":
                                                 row[i] = sqlDataReader[i];

@@ -140,7 +140,7 @@ namespace Common
             // A missing file returns null instead of throwing, so callers must check for null.
             if (System.IO.File.Exists(path))
             {
-                using (FileStream stream = new FileStream(path, FileMode.Open))
+                using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     using (BinaryReader reader = new BinaryReader(stream))
                     {

@@ -36,6 +36,9 @@ namespace OCRManager
         // プロセスリスト
         private static List<System.Diagnostics.Process> lstProcess = new List<System.Diagnostics.Process>();
 
+        // 起動数制御のMutex（処理の終了まで所有する）
+        private static Mutex _mutex;
+
         #endregion 変数
         #region メイン
 
@@ -292,6 +295,10 @@ namespace OCRManager
 
             #endregion ジョブ単位での処理
 
+            // 所有権を解放
+            _mutex.ReleaseMutex();
+            _mutex.Close();
+
         }
 
         #endregion メイン
@@ -364,6 +371,7 @@ namespace OCRManager
                     if (lstProcess[i].HasExited)
                     {
                         // 終了しているので、リストから取り除く
+                        lstProcess[i].Dispose();
                         lstProcess.RemoveAt(i);
                         iExit++;
                         continue;
@@ -656,6 +664,7 @@ namespace OCRManager
                 Mat dstImage = src.Clone(new Rect(intX, intY, intWidth, intHeight));
                 // 変換結果を保存する
                 Cv2.ImWrite(strSaveFileName, dstImage);
+                dstImage.Dispose();
 
             }
 
@@ -762,6 +771,11 @@ namespace OCRManager
                 // 求められた変換結果を保存する
                 Cv2.ImWrite(strSaveFileName, tmpHoughLinesPTarget2);
 
+                dstGreyScale.Dispose();
+                tempContrustDown.Dispose();
+                tmpHoughLinesPTarget2.Dispose();
+                tmpHoughLinesPTarget.Dispose();
+
 
             }
 
@@ -804,7 +818,7 @@ namespace OCRManager
         
             // 名前付きで生成
             const string mutexName = "TesseractOCR_OcrManager";
-            Mutex _mutex = new Mutex(false, mutexName);
+            _mutex = new Mutex(false, mutexName);
         
             // falseで初期化されるのでデフォはfalse。
             bool isSuccess = false;
@@ -840,14 +854,11 @@ namespace OCRManager
             }
             finally
             {
-                // 所有権を要求できたなら解放
-                if (isSuccess)
+                // 所有権を要求できなかったなら閉じる（要求できたなら処理の終了時に解放する）
+                if (!isSuccess)
                 {
-                    // ここでしか所有権を与えないように
-                    _mutex.ReleaseMutex();
+                    _mutex.Close();
                 }
-        
-                _mutex.Close();
             }
 
         }
