@@ -41,15 +41,19 @@ namespace TesseractOCR.Tests
         }
 
         [Fact]
-        public void GetDatasGivesIntAndEmptyTextAndRefusesNonSelect()
+        public void GetDatasGivesIntNullIntAndEmptyTextAndRefusesNonSelect()
         {
             using (var folder = new RunFolder())
             {
-                folder.Execute("INSERT INTO T_ReportLayoutBasic (intReportId, txtReportTitle) VALUES (5, NULL)");
+                folder.Execute("INSERT INTO T_ReportLayoutBasic (intReportId, txtReportTitle) VALUES (5, NULL); "
+                    + "INSERT INTO T_OCRJobBasic (intJobId, intReportId) VALUES (1, NULL), (2, 5)");
 
                 DataRow row = folder.Db.GetDatas(Sql(DataBaseAccess.ExecutionSQL.SqlType.SELECT, "SELECT * FROM T_ReportLayoutBasic")).Tables["T"].Rows[0];
                 Assert.Equal(5, row["intReportId"]);
                 Assert.Equal("", row["txtReportTitle"]);
+                // NULL の整数列は DBNull のまま、他の行の値も取得できる
+                DataTable jobs = folder.Db.GetDatas(Sql(DataBaseAccess.ExecutionSQL.SqlType.SELECT, "SELECT intReportId FROM T_OCRJobBasic ORDER BY intJobId")).Tables["T"];
+                Assert.Equal(new object[] { DBNull.Value, 5 }, new[] { jobs.Rows[0]["intReportId"], jobs.Rows[1]["intReportId"] });
                 Assert.Throws<Exception>(() => folder.Db.GetDatas(Sql(DataBaseAccess.ExecutionSQL.SqlType.UPDATE, "SELECT * FROM T_ReportLayoutBasic")));
             }
         }

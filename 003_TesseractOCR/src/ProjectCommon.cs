@@ -91,6 +91,7 @@ namespace TesseractOCR
             startInfo.CreateNoWindow = true;
             process.StartInfo = startInfo;
             process.Start();
+            process.Dispose();
 
         }
 
@@ -141,9 +142,8 @@ namespace TesseractOCR
                                     {
                                         dataStr += ",";
                                     }
-                                    // Values are wrapped in quotes, but embedded quotes are not
-                                    // doubled.
-                                    dataStr += "\"" + detailRow["txtItemName"] + "\"";
+                                    // Values are wrapped in quotes, and embedded quotes are doubled.
+                                    dataStr += "\"" + detailRow["txtItemName"].ToString().Replace("\"", "\"\"") + "\"";
                                 }
                                 
                                 //ファイルパスの追加
@@ -163,7 +163,7 @@ namespace TesseractOCR
                                 {
                                     dataStr += ",";
                                 }
-                                dataStr += "\"" + row["txtResult"] + "\"";
+                                dataStr += "\"" + row["txtResult"].ToString().Replace("\"", "\"\"") + "\"";
 
                                 // The file name is the same for every row of a group, so the last
                                 // value read is used.
@@ -171,7 +171,7 @@ namespace TesseractOCR
 
                             }
                             //ファイルパスの追加
-                            dataStr += ",\"" + fileName + "\"";
+                            dataStr += ",\"" + fileName.Replace("\"", "\"\"") + "\"";
                             sb.AppendLine(dataStr);
                         }
 

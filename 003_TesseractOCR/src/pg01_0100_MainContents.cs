@@ -306,7 +306,7 @@ namespace TesseractOCR
             ThisViewModel.RefreshDtReport();
             ThisViewModel.RefreshDtJob();
 
-            Mouse.SetCursor(Cursors.None);
+            Mouse.SetCursor(Cursors.Arrow);
         }
 
         /// <summary>

@@ -430,6 +430,8 @@ namespace TesseractOCR
             BitmapImage imageSource = new BitmapImage();
             imageSource.BeginInit();
             imageSource.UriSource = (new Uri(filePath));
+            // 読込後にファイルを閉じ、保存時の背景ファイルの上書きを妨げない
+            imageSource.CacheOption = BitmapCacheOption.OnLoad;
             imageSource.EndInit();
 
             this.image.Source = imageSource;

@@ -421,8 +421,8 @@ namespace TesseractOCR
             }
 
             /// <summary>
-            /// Only New mode writes anything. In Update mode the statement list reaches
-            /// ExecuteSQL_InsUpdDel empty, so the header and files are not saved again.
+            /// New mode inserts the header and files. Update mode writes only the job name, the one
+            /// field that stays editable; the files are not saved again.
             /// </summary>
             public void Update()
             {
@@ -456,6 +456,16 @@ namespace TesseractOCR
                         Common.DataBaseAccess.ExecutionSQL ExecSqlJobDetail = this._GetInsertJobDetailExeSql(dr);
                         listExeSql.Add(ExecSqlJobDetail);
                     }
+                }
+                else
+                {
+                    // 登録済みのジョブはジョブ名を更新
+                    Common.DataBaseAccess.ExecutionSQL ExecSqlJobName = new Common.DataBaseAccess.ExecutionSQL();
+                    ExecSqlJobName.Type = Common.DataBaseAccess.ExecutionSQL.SqlType.UPDATE;
+                    ExecSqlJobName.ExecuteSQL = " UPDATE T_OCRJobBasic SET txtJobName = @txtJobName WHERE intJobId = @intJobId ";
+                    ExecSqlJobName.Parameters.Add(new Common.DataBaseAccess.SQLPara("@txtJobName", this.strJobName));
+                    ExecSqlJobName.Parameters.Add(new Common.DataBaseAccess.SQLPara("@intJobId", this.strJobId));
+                    listExeSql.Add(ExecSqlJobName);
                 }
 
                 // The header insert comes first in the list, followed by one detail insert per
@@ -920,14 +930,15 @@ namespace TesseractOCR
 
         private void F6Button_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (this.ThisViewModel.DtFiles.Rows.Count == 0)
+            // A job that has not been saved has no id and no results to download.
+            if (this.ThisViewModel.DtFiles.Rows.Count == 0 || this.ThisViewModel.Mode == Common.SolutionCommon.WindowMode.New)
             {
                 ProjectCommon.ShowMessage(BaseWindow, "データが存在しません。", MessageBoxButton.OK);
                 return;
             }
 
-            // The job id is parsed as an integer, so this path assumes a saved job with a numeric
-            // id. The refresh that follows shows the updated download time.
+            // The job id is parsed as an integer; a saved job has a numeric id. The refresh that
+            // follows shows the updated download time.
             ProjectCommon.DonloadFile(int.Parse(this.ThisViewModel.strJobId), true);
 
             //画面再描画

@@ -110,7 +110,7 @@ namespace TesseractOCR
                 //SQL文(SELECT)
                 SQL += " SELECT  ";
                 SQL += "        T_RptDetail.txtItemName ";
-                SQL += "       ,T_RptDetail.intItemId ";
+                SQL += "       ,T_Action.intItemId ";
                 // CR and LF are stripped from the first OCR result so it shows on a single grid
                 // line. txtResult is not stripped, so an edited value keeps its line breaks.
                 SQL += " 	   ,REPLACE(REPLACE(T_Action.txtFirstResult,CHAR(13),''),CHAR(10),'') AS txtFirstResult ";
@@ -162,9 +162,9 @@ namespace TesseractOCR
                 // also treats two DBNull values as equal.
                 foreach (DataRow item in DtItems.AsEnumerable().Where(c => !object.Equals(c["txtResult"], c["txtResult_Hid"])))
                 {
-                    // The casts assume intItemId comes back as an int and txtResult as a string. A
-                    // row whose txtResult is still DBNull but was edited would have to hold a
-                    // string by now, otherwise the cast throws.
+                    // intItemId comes from the action row itself, so it is never null. A row whose
+                    // txtResult is still DBNull but was edited would have to hold a string by now,
+                    // otherwise the cast throws.
                     ListEx.Add(_GetUpdateExeSql((int)item["intItemId"], (string)item["txtResult"]));
                 }
 
@@ -177,6 +177,9 @@ namespace TesseractOCR
 
                 // The UPDATE statements are sent together in one call, one for each changed item.
                 clsAccess.ExecuteSQL_InsUpdDel(ListEx);
+
+                // 比較用の値を保存後の内容で取り直す
+                RefreshDtItems();
 
                 return true;
             }
@@ -376,7 +379,7 @@ namespace TesseractOCR
         private void F2Button_Click(object sender, RoutedEventArgs e)
         {
             //最終のファイルの場合は「次へ」出来ない
-            if (fintCurrentIndex == flstFileIds.Count - 1)
+            if (fintCurrentIndex >= flstFileIds.Count - 1)
             {
                 ProjectCommon.ShowMessage(BaseWindow, "最後のファイルです。");
                 return;

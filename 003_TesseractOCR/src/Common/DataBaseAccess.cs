@@ -515,10 +515,11 @@ namespace Common
                                                 storageRow[intR] = reader[intR];
                                                 break;
                                             case "INT64":
-                                                // This unboxing throws if an INT64 column holds
-                                                // NULL; other column types keep DBNull as it is.
-                                                long value = (long)reader[intR];
-                                                storageRow[intR] = (int)value;
+                                                // A NULL keeps DBNull, as in the other column types.
+                                                if (reader[intR] is long value)
+                                                {
+                                                    storageRow[intR] = (int)value;
+                                                }
                                                 break;
                                             case "DOUBLE":
                                                 storageRow[intR] = reader[intR];

@@ -60,9 +60,8 @@ namespace Common
         {
             //フォルダないなら作成
             var DirectoryName = Path.GetDirectoryName(path);
-            // A path with no directory part gives an empty directory name, and Directory.Exists
-            // and CreateDirectory do not accept that case.
-            if (!Directory.Exists(DirectoryName))
+            // A path with no directory part gives an empty directory name, so no folder is made.
+            if (!string.IsNullOrEmpty(DirectoryName) && !Directory.Exists(DirectoryName))
             {
                 Directory.CreateDirectory(DirectoryName);
             }
@@ -83,7 +82,7 @@ namespace Common
         {
             if (File.Exists(path))
             {
-                using (FileStream stream = new FileStream(path, FileMode.Open))
+                using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read))
                 using (BinaryReader reader = new BinaryReader(stream))
                 {
                     // The cast limits this to files under 2 GB, and a single Read call is assumed

@@ -5,13 +5,13 @@ using System.Windows.Data;
 namespace TesseractOCR.resource.converter
 {
     /// <summary>
-    /// Model to view formatting happens in ConvertBack, and Convert passes the value through
-    /// unchanged.
+    /// Model to view formatting happens in Convert, and ConvertBack gives the model the number
+    /// without group separators.
     /// </summary>
     public class StringToNumberConverter : IValueConverter
     {
         /// <summary>
-        /// レイアウト⇒モデル 変換処理
+        /// モデル⇒レイアウト 変換処理
         /// </summary>
         /// <param name="value"></param>
         /// <param name="targetType"></param>
@@ -20,11 +20,17 @@ namespace TesseractOCR.resource.converter
         /// <returns></returns>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
+            int numValue = 0;
+            // 数値はカンマ区切りで表示する（例：1234567 は "1,234,567"）
+            if (int.TryParse(value as string, out numValue))
+            {
+                return String.Format("{0:#,0}", numValue);
+            }
             return value;
         }
 
         /// <summary>
-        /// モデル⇒レイアウト 変換処理
+        /// レイアウト⇒モデル 変換処理
         /// </summary>
         /// <param name="value"></param>
         /// <param name="targetType"></param>
@@ -39,13 +45,13 @@ namespace TesseractOCR.resource.converter
             try
             {
                 int numValue = 0;
-                // Only whole numbers in the int range are formatted, for example 1234567 becomes
-                // "1,234,567"; decimals, text containing commas and overflowing values give an
-                // empty string.
-                if (int.TryParse(strValue, out numValue))
+                // Only whole numbers in the int range are taken, with or without commas, for example
+                // "1,234,567" becomes "1234567"; decimals and overflowing values give an empty
+                // string.
+                if (int.TryParse(strValue, NumberStyles.AllowThousands, culture, out numValue))
                 {
                     //文字列表示
-                    return String.Format("{0:#,0}", numValue);
+                    return numValue.ToString();
                 }
                 else
                 {
