@@ -307,9 +307,6 @@ namespace Common
         /// <returns>１つのデータベースのリスト</returns>
         public System.Data.DataSet GetDatas(System.Collections.Generic.List<ExecutionSQL> ExecutionSQLs)
         {
-            // ProSql is assigned but never read.
-            ExecutionSQL ProSql = null;
-
             System.Data.DataSet ds = new System.Data.DataSet();
 
             try
@@ -321,16 +318,13 @@ namespace Common
                 
                     // DBオープン
                     cn.Open();
-                    System.Data.SQLite.SQLiteCommand sqliteCommand = new SQLiteCommand();
-                    sqliteCommand.Connection = cn;
 
-                    using (var cmd = sqliteCommand)
+                    using (var cmd = new SQLiteCommand() { Connection = cn })
                     {                    
                         // Each statement adds one DataTable to the set, in list order. TableName
                         // gives the name used to look the table up.
                         foreach (var ExecutionSQL in ExecutionSQLs)
                         {
-                            ProSql = ExecutionSQL;
                             // The check happens per statement. A non-SELECT in the middle throws
                             // after the earlier tables are filled, and the exception drops the
                             // whole DataSet.
@@ -503,8 +497,6 @@ namespace Common
         /// <returns>なし</returns>
         public void ExecuteSQL_InsUpdDel(System.Collections.Generic.List<ExecutionSQL> ExecutionSQLs)
         {
-            ExecutionSQL ProSql = null;
-
             try
             {
 
@@ -514,13 +506,11 @@ namespace Common
                     // DBオープン
                     cn.Open();
 
-                    using (System.Data.SQLite.SQLiteCommand sqliteCommand = new SQLiteCommand() { Connection = cn })
-                    using (var cmd = sqliteCommand)
+                    using (var cmd = new SQLiteCommand() { Connection = cn })
                     using (var tran = cn.BeginTransaction())
                     {
                         foreach (var ExecutionSQL in ExecutionSQLs)
                         {
-                            ProSql = ExecutionSQL;
                             // Only SELECT is rejected. Any other Type, including NONE, is
                             // executed.
                             if (ExecutionSQL.Type == ExecutionSQL.SqlType.SELECT)

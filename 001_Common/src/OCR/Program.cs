@@ -89,9 +89,7 @@ namespace OCR
             BeanSql.Parameters.Add(new DataBaseAccess.SQLPara(("@intFileId"), fileId));
             BeanSql.Parameters.Add(new DataBaseAccess.SQLPara(("@intItemId"), itemId));
             BeanSql.TableName = TBL_ACTION;
-            var GetData = dataBaseAccess.GetDatas(BeanSql);
-
-            return GetData;
+            return dataBaseAccess.GetDatas(BeanSql);
         }
 
         /// <summary>
@@ -108,7 +106,7 @@ namespace OCR
             WriteLog("OCR実行指示テーブルの状態フラグを実行中に更新します。");
             // This writes its own txtStartDateTime, which UpdateOCRAction later overwrites with
             // result.dtStart. That value is taken earlier, when the OcrResult is built.
-            UpdateStatusAction("5"); // 5:実行中            
+            UpdateStatusAction(SolutionCommon.Status_5_Doing); // 5:実行中            
 
             string fileOcr = config.strFilePath;
 
@@ -180,7 +178,7 @@ namespace OCR
             {
                 // The error is logged, and UpdateOCRAction stores the row with status 8 (error), a
                 // null result and a null confidence.
-                result.strStatus = "8";
+                result.strStatus = SolutionCommon.Status_8_Error;
                 Trace.TraceError(e.ToString());
                 WriteLog("Unexpected Error: " + e.Message);
                 WriteLog("Details: ");
@@ -206,7 +204,6 @@ namespace OCR
             DataBaseAccess dataBaseAccess = new DataBaseAccess(SolutionCommon.DbFilePath);
 
             // SQL文生成
-            var BeanSqlList = new System.Collections.Generic.List<DataBaseAccess.ExecutionSQL>();
             var SqlStatement = "";
             DataBaseAccess.ExecutionSQL BeanSql = new DataBaseAccess.ExecutionSQL();
             BeanSql.Type = DataBaseAccess.ExecutionSQL.SqlType.UPDATE;
@@ -214,11 +211,11 @@ namespace OCR
             SqlStatement = SqlStatement + " SET txtStatus = @txtStatus  ";
             // Only statuses 5 and 9 also stamp a time. For any other status, the @txtDateTime
             // parameter is bound but never used.
-            if (strStatus == "5")
+            if (strStatus == SolutionCommon.Status_5_Doing)
             {
                 SqlStatement = SqlStatement + " ,txtStartDateTime = @txtDateTime  ";
             }
-            else if (strStatus == "9")
+            else if (strStatus == SolutionCommon.Status_9_Complete)
             {
                 SqlStatement = SqlStatement + " ,txtEndDateTime = @txtDateTime ";
             }
@@ -231,8 +228,6 @@ namespace OCR
             BeanSql.Parameters.Add(new DataBaseAccess.SQLPara(("@intFileId"), fileId));
             BeanSql.Parameters.Add(new DataBaseAccess.SQLPara(("@intItemId"), itemId));
             BeanSql.Parameters.Add(new DataBaseAccess.SQLPara(("@txtDateTime"), DateTime.Now));
-            BeanSqlList.Add(BeanSql);
-            // Only the single statement is run. BeanSqlList is filled but never read.
             dataBaseAccess.ExecuteSQL_InsUpdDel(BeanSql);
             
         }
@@ -253,11 +248,8 @@ namespace OCR
             DataBaseAccess dataBaseAccess = new DataBaseAccess(SolutionCommon.DbFilePath);
 
             // SQL文生成
-            var BeanSqlList = new System.Collections.Generic.List<DataBaseAccess.ExecutionSQL>();
             DataBaseAccess.ExecutionSQL BeanSql = new DataBaseAccess.ExecutionSQL();
-            // The type is INSERT, but the SQL is an UPDATE. ExecuteSQL_InsUpdDel only rejects
-            // SELECT, so this runs.
-            BeanSql.Type = DataBaseAccess.ExecutionSQL.SqlType.INSERT;
+            BeanSql.Type = DataBaseAccess.ExecutionSQL.SqlType.UPDATE;
             var SqlStatement = "";
             SqlStatement = SqlStatement + " UPDATE T_OCRAction ";
             SqlStatement = SqlStatement + "   SET  ";
@@ -282,7 +274,6 @@ namespace OCR
             BeanSql.Parameters.Add(new DataBaseAccess.SQLPara(("@txtStatus"), result.strStatus));
             BeanSql.Parameters.Add(new DataBaseAccess.SQLPara(("@txtStartDateTime"), result.dtStart));
             BeanSql.Parameters.Add(new DataBaseAccess.SQLPara(("@txtEndDateTime"), result.dtEnd));
-            BeanSqlList.Add(BeanSql);
             dataBaseAccess.ExecuteSQL_InsUpdDel(BeanSql);
         }
 
@@ -356,7 +347,7 @@ namespace OCR
             public DateTime dtEnd { get; set; }
             public string strResult { get; set; }
             public string strConfidence { get; set; }
-            public string strStatus { get; set; } = "9";
+            public string strStatus { get; set; } = SolutionCommon.Status_9_Complete;
 
             /// <summary>
             /// The start time is taken when the result object is created, at the top of DoOCR,
