@@ -124,9 +124,6 @@ namespace Common
                 using (BinaryWriter writer = new BinaryWriter(stream))
                 {
                     writer.Write(data);
-                    // Close here is redundant with the using blocks but harmless, because
-                    // disposing twice has no further effect.
-                    writer.Close();
                 }
             }
         }

@@ -105,7 +105,7 @@ namespace OCRManager
                 WriteLog("OCRジョブ基本テーブルの状態フラグを実行中に更新します。");
 
                 // OCRジョブBasicテーブルを【実行中】に更新する
-                UpdateStatusBasic(jobId, "5");
+                UpdateStatusBasic(jobId, SolutionCommon.Status_5_Doing);
 
                 #endregion Basicの状態を更新
 
@@ -123,7 +123,7 @@ namespace OCRManager
                 {
                     WriteLog("OCRジョブ詳細テーブルに変換が必要な画像の登録がないのでOCRジョブ基本テーブルの状態を完了状態に更新します。");
 
-                    UpdateStatusBasic(jobId, "9");
+                    UpdateStatusBasic(jobId, SolutionCommon.Status_9_Complete);
                     // 次のジョブへ
                     continue;
                 }
@@ -150,7 +150,7 @@ namespace OCRManager
                         WriteLog("ファイルが存在しません。");
                         errorFlg = true;
                         // エラーのため、動作中のファイルをエラーに更新する
-                        UpdateStatusDetail(jobId, fileId, "8");
+                        UpdateStatusDetail(jobId, fileId, SolutionCommon.Status_8_Error);
                         // break abandons the remaining files of this job, not just this file, and
                         // the job is then marked 8 below.
                         break;
@@ -160,7 +160,7 @@ namespace OCRManager
                     // 変動ファイルのはずなので、ID決定後の状態を更新する
                     WriteLog("OCRジョブ詳細テーブルの状態フラグを実行中に更新します。");
                     // Detailの状態を更新
-                    UpdateStatusDetail(jobId, fileId, "5");
+                    UpdateStatusDetail(jobId, fileId, SolutionCommon.Status_5_Doing);
 
 
 
@@ -169,7 +169,7 @@ namespace OCRManager
                     // The work folder is relative to the current directory, not the exe location,
                     // and is nested as temp\jobId\fileId. Existing files inside are overwritten by
                     // ImWrite.
-                    string tempPath = Path.Combine(Directory.GetCurrentDirectory(), "temp");
+                    string tempPath = Path.Combine(Directory.GetCurrentDirectory(), SolutionCommon.TempFolder);
 
                     if (!Directory.Exists(tempPath))
                     {
@@ -271,7 +271,7 @@ namespace OCRManager
                     #endregion 変換対象項目の分割
 
                     // ファイル明細の処理完了を更新する
-                    UpdateStatusDetail(jobId, fileId, "9");
+                    UpdateStatusDetail(jobId, fileId, SolutionCommon.Status_9_Complete);
                     
 
 
@@ -282,13 +282,13 @@ namespace OCRManager
                 {
                     WriteLog("変換中にエラーが発生しているため、OCRジョブ基本テーブルの状態フラグをエラーに更新します。");
                     // エラーで終了した場合は、基本のステータスを【エラー】
-                    UpdateStatusBasic(jobId, "8");
+                    UpdateStatusBasic(jobId, SolutionCommon.Status_8_Error);
                 }
                 else
                 {
                     WriteLog("OCRジョブ基本テーブルの状態フラグを完了に更新します。");
                     // 基本のテータスを "完了"
-                    UpdateStatusBasic(jobId, "9");
+                    UpdateStatusBasic(jobId, SolutionCommon.Status_9_Complete);
                 }
 
             }
@@ -331,7 +331,7 @@ namespace OCRManager
         {
             foreach(DataRow dr in dtOption.Rows)
             {
-                if((int)dr["intId"] == 1)
+                if((int)dr["intId"] == SolutionCommon.OptionId_MaxExecuteOcr)
                 {
                     // 最大起動exe数
                     MaxExecuteOcrExeCount = Int32.Parse((string)dr["txtValue"]);
@@ -418,7 +418,7 @@ namespace OCRManager
             DataBaseAccess.ExecutionSQL esql = new DataBaseAccess.ExecutionSQL();
             esql.Type = DataBaseAccess.ExecutionSQL.SqlType.SELECT;
             esql.ExecuteSQL = "SELECT * FROM T_OCRJobBasic WHERE txtStatus = @txtStatus ";
-            esql.Parameters.Add(new DataBaseAccess.SQLPara("@txtStatus", "0"));
+            esql.Parameters.Add(new DataBaseAccess.SQLPara("@txtStatus", SolutionCommon.Status_0_None));
             esql.TableName = TBL_BASIC;
             executionSqlList.Add(esql);
 
@@ -448,20 +448,20 @@ namespace OCRManager
             List<DataBaseAccess.ExecutionSQL> esqlList = new List<DataBaseAccess.ExecutionSQL>();
 
             // SQL作成
-            DataBaseAccess.ExecutionSQL estBasic = new DataBaseAccess.ExecutionSQL();
-            estBasic.Type = DataBaseAccess.ExecutionSQL.SqlType.SELECT;
-            estBasic.ExecuteSQL = "SELECT * FROM T_OCRJobDetail WHERE txtStatus = @txtStatus AND intJobId = @intJobId";
-            estBasic.Parameters.Add(new DataBaseAccess.SQLPara("@txtStatus", "0"));
-            estBasic.Parameters.Add(new DataBaseAccess.SQLPara("@intJobId", jobId));
-            estBasic.TableName = TBL_DETAIL;
-            esqlList.Add(estBasic);
+            DataBaseAccess.ExecutionSQL esqlDetail = new DataBaseAccess.ExecutionSQL();
+            esqlDetail.Type = DataBaseAccess.ExecutionSQL.SqlType.SELECT;
+            esqlDetail.ExecuteSQL = "SELECT * FROM T_OCRJobDetail WHERE txtStatus = @txtStatus AND intJobId = @intJobId";
+            esqlDetail.Parameters.Add(new DataBaseAccess.SQLPara("@txtStatus", SolutionCommon.Status_0_None));
+            esqlDetail.Parameters.Add(new DataBaseAccess.SQLPara("@intJobId", jobId));
+            esqlDetail.TableName = TBL_DETAIL;
+            esqlList.Add(esqlDetail);
 
-            DataBaseAccess.ExecutionSQL estDetail = new DataBaseAccess.ExecutionSQL();
-            estDetail.Type = DataBaseAccess.ExecutionSQL.SqlType.SELECT;
-            estDetail.ExecuteSQL = "SELECT * FROM T_ReportLayoutDetail WHERE intReportId = @reportId ";
-            estDetail.Parameters.Add(new DataBaseAccess.SQLPara("@reportId", reportId));
-            estDetail.TableName = TBL_RPTDETAIL;
-            esqlList.Add(estDetail);
+            DataBaseAccess.ExecutionSQL esqlRptDetail = new DataBaseAccess.ExecutionSQL();
+            esqlRptDetail.Type = DataBaseAccess.ExecutionSQL.SqlType.SELECT;
+            esqlRptDetail.ExecuteSQL = "SELECT * FROM T_ReportLayoutDetail WHERE intReportId = @reportId ";
+            esqlRptDetail.Parameters.Add(new DataBaseAccess.SQLPara("@reportId", reportId));
+            esqlRptDetail.TableName = TBL_RPTDETAIL;
+            esqlList.Add(esqlRptDetail);
 
             
             // データ取得
@@ -480,9 +480,6 @@ namespace OCRManager
             // データベース接続情報、Solutionの共通情報から取得して接続を作る
             DataBaseAccess dba = new DataBaseAccess(SolutionCommon.DbFilePath);
 
-            // 変数定義
-            List<DataBaseAccess.ExecutionSQL> esqlList = new List<DataBaseAccess.ExecutionSQL>();
-
             // SQL作成
             string strSql = "";
             DataBaseAccess.ExecutionSQL esql = new DataBaseAccess.ExecutionSQL();
@@ -490,12 +487,12 @@ namespace OCRManager
             strSql += " UPDATE T_OCRJobBasic ";
             strSql += " SET txtStatus = @txtStatus  ";
             // Status 8 and 0 update only txtStatus, leaving both timestamps unchanged.
-            if (strStatus == "5")
+            if (strStatus == SolutionCommon.Status_5_Doing)
             {
                 // 指定値を処理開始時間に更新する
                 strSql += " ,txtStartDateTime = @txtDateTime  ";
             }
-            else if (strStatus == "9")
+            else if (strStatus == SolutionCommon.Status_9_Complete)
             {
                 // 指定値を処理完了時間に更新する
                 strSql += " ,txtEndDateTime = @txtDateTime ";
@@ -508,7 +505,6 @@ namespace OCRManager
             // Always added even when the SQL has no @txtDateTime, as happens for status 8.
             esql.Parameters.Add(new DataBaseAccess.SQLPara("@txtDateTime", System.DateTime.Now));
             esql.TableName = TBL_BASIC;
-            esqlList.Add(esql);
 
             dba.ExecuteSQL_InsUpdDel(esql);
         }
@@ -526,21 +522,18 @@ namespace OCRManager
             // データベース接続情報、Solutionの共通情報から取得して接続を作る
             DataBaseAccess dba = new DataBaseAccess(SolutionCommon.DbFilePath);
 
-            // 変数定義
-            List<DataBaseAccess.ExecutionSQL> esqlList = new List<DataBaseAccess.ExecutionSQL>();
-
             // SQL作成
             string strSql = "";
             DataBaseAccess.ExecutionSQL esql = new DataBaseAccess.ExecutionSQL();
             esql.Type = DataBaseAccess.ExecutionSQL.SqlType.UPDATE;
             strSql += " UPDATE T_OCRJobDetail ";
             strSql += " SET txtStatus = @txtStatus  ";
-            if (strStatus == "5")
+            if (strStatus == SolutionCommon.Status_5_Doing)
             {
                 // 指定値を処理開始時間に更新する
                 strSql += " ,txtStartDateTime = @txtDateTime  ";
             }
-            else if (strStatus == "9")
+            else if (strStatus == SolutionCommon.Status_9_Complete)
             {
                 // 指定値を処理完了時間に更新する
                 strSql += " ,txtEndDateTime = @txtDateTime ";
@@ -556,7 +549,6 @@ namespace OCRManager
             esql.Parameters.Add(new DataBaseAccess.SQLPara("@intFileId", fileId));
             esql.Parameters.Add(new DataBaseAccess.SQLPara("@txtDateTime", System.DateTime.Now));
             esql.TableName = TBL_DETAIL;
-            esqlList.Add(esql);
 
             dba.ExecuteSQL_InsUpdDel(esql);
 
@@ -573,8 +565,6 @@ namespace OCRManager
         {
 
             DataBaseAccess dba = new DataBaseAccess(SolutionCommon.DbFilePath);
-
-            List<DataBaseAccess.ExecutionSQL> esqlList = new List<DataBaseAccess.ExecutionSQL>();
 
             DataBaseAccess.ExecutionSQL esql = new DataBaseAccess.ExecutionSQL();
             esql.Type = DataBaseAccess.ExecutionSQL.SqlType.INSERT;
@@ -629,13 +619,12 @@ namespace OCRManager
             esql.Parameters.Add(new DataBaseAccess.SQLPara("@intReturnEnable", returnEnable));
             // New action rows start at status 0, matching the pending code used by the other
             // tables.
-            esql.Parameters.Add(new DataBaseAccess.SQLPara("@txtStatus", "0"));
+            esql.Parameters.Add(new DataBaseAccess.SQLPara("@txtStatus", SolutionCommon.Status_0_None));
             esql.Parameters.Add(new DataBaseAccess.SQLPara("@txtStartDateTime", ""));
             esql.Parameters.Add(new DataBaseAccess.SQLPara("@txtEndDateTime", ""));
             // Stored as formatted text, whereas the status updates pass a DateTime object.
             esql.Parameters.Add(new DataBaseAccess.SQLPara("@txtInsertDateTime", System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss")));
 
-            esqlList.Add(esql);
             dba.ExecuteSQL_InsUpdDel(esql);
 
         }
@@ -735,31 +724,23 @@ namespace OCRManager
                 //-----------
                 // 直線を除去
                 //---
-                double rho = (double)8.0;
-                double theta = (double)(10 * Math.PI / 180);
+                double rho = 8.0;
+                double theta = 10 * Math.PI / 180;
                 double threshold = 80.0;
-                double minLineLength = (double)5;
-                double maxLineGab = (double)0;
+                double minLineLength = 5;
 
                 Mat tmpHoughLinesPTarget2 = tempContrustDown.Clone();
                 Mat tmpHoughLinesPTarget = src.Clone();
 
-                // The fourth argument, 0, is rho-resolution-independent threshold? No: it is the
-                // vote threshold of 0, and the threshold variable is passed as minLineLength, with
-                // minLineLength in the maxLineGap position, following the library's parameter
-                // order (rho, theta, threshold, minLineLength, maxLineGap).
+                // The library's order is (rho, theta, threshold, minLineLength, maxLineGap): the
+                // vote threshold is 0, threshold is the shortest line and minLineLength the gap.
                 LineSegmentPoint[] dstSegs = Cv2.HoughLinesP(dstGreyScale, rho, theta, 0, threshold, minLineLength);
 
-                foreach (LineSegmentPoint data in dstSegs)
+                foreach (LineSegmentPoint seg in dstSegs)
                 {
-                    LineSegmentPoint seg = (LineSegmentPoint)data;
-
-                    Point p1 = new Point((double)seg.P1.X, (double)seg.P1.Y);
-                    Point p2 = new Point((double)seg.P2.X, (double)seg.P2.Y);
-
                     // The colour is given in BGR order, so Scalar(0, 0, 255) draws red, 2 pixels
                     // wide.
-                    Cv2.Line(tmpHoughLinesPTarget, p1, p2, new Scalar(0, 0, 255), 2, LineTypes.AntiAlias, 0);
+                    Cv2.Line(tmpHoughLinesPTarget, seg.P1, seg.P2, new Scalar(0, 0, 255), 2, LineTypes.AntiAlias, 0);
                 }
 
                 // 連続動作の場合のみ残す
@@ -832,7 +813,7 @@ namespace OCRManager
                     isSuccess = _mutex.WaitOne(0, false);
         
                 }
-                catch (AbandonedMutexException ex)
+                catch (AbandonedMutexException)
                 {
                     // プロセスが終了したのに
                     // Mutexが解放されないまま残っていたらここ。
