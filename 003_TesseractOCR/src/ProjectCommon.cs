@@ -244,7 +244,6 @@ namespace TesseractOCR
             #region SQL文
 
             DataBaseAccess clsAccess = new DataBaseAccess(Common.SolutionCommon.DbFilePath);
-            var List = new List<DataBaseAccess.ExecutionSQL>();
             DataBaseAccess.ExecutionSQL ExecutionSQL = new DataBaseAccess.ExecutionSQL();
 
             ExecutionSQL.Type = DataBaseAccess.ExecutionSQL.SqlType.UPDATE;
@@ -252,9 +251,6 @@ namespace TesseractOCR
             ExecutionSQL.Parameters.Add(new DataBaseAccess.SQLPara("@intJobId", jobid));
             ExecutionSQL.Parameters.Add(new DataBaseAccess.SQLPara("@txtDownloadDateTime", DateTime.Now));
 
-            List.Add(ExecutionSQL);
-            // The single ExecutionSQL is passed directly, so the List built above is not used for
-            // execution.
             clsAccess.ExecuteSQL_InsUpdDel(ExecutionSQL);
 
             #endregion

@@ -44,7 +44,7 @@ namespace TesseractOCR
         private void SetEvents()
         {
             //親画面Loadedイベント
-            this.Loaded += pg01_0100_Main_Loaded_SetEventsToBaseWindow;
+            this.Loaded += pg02_0100_Rpt_Loaded_SetEventsToBaseWindow;
 
             //一覧イベント
             this.btnSeach.Click += btnSeach_Click;
@@ -80,7 +80,7 @@ namespace TesseractOCR
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void pg01_0100_Main_Loaded_SetEventsToBaseWindow(object sender, RoutedEventArgs e)
+        private void pg02_0100_Rpt_Loaded_SetEventsToBaseWindow(object sender, RoutedEventArgs e)
         {
             // Handlers are added on each Loaded event, so loading the page again would add
             // duplicate handlers.

@@ -32,16 +32,13 @@ namespace TesseractOCR
             /// <summary>
             /// 検索条件：帳票名
             /// </summary>
-            private string _strRptName = "";
-            /// <summary>
-            /// This property is backed by _strRptName, and the notification uses the property name.
-            /// </summary>
+            private string _strRptTitle = "";
             public string strRptTitle
             {
-                get { return _strRptName; }
+                get { return _strRptTitle; }
                 set
                 {
-                    _strRptName = value;
+                    _strRptTitle = value;
                     NotifyPropertyChanged("strRptTitle");
                 }
             }

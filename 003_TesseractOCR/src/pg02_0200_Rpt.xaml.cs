@@ -34,11 +34,11 @@ namespace TesseractOCR
                 set{ _strRptId = value; NotifyPropertyChanged("strRptId");}
             }
 
-            private string _strRptName = "";
+            private string _strRptTitle = "";
             public string strRptTitle 
             { 
-                get { return _strRptName; }
-                set { _strRptName = value; NotifyPropertyChanged("strRptTitle"); }
+                get { return _strRptTitle; }
+                set { _strRptTitle = value; NotifyPropertyChanged("strRptTitle"); }
             }
 
             private string _strRemarks = "";
@@ -51,7 +51,7 @@ namespace TesseractOCR
             /// <summary>
             /// Decides whether saving inserts a new definition or updates the existing one.
             /// </summary>
-            public Common.SolutionCommon.WindowMode Mode = 0;
+            public Common.SolutionCommon.WindowMode Mode = SolutionCommon.WindowMode.New;
 
             private DataTable _dtReportItem;
             public DataTable DtReportItem 
@@ -135,8 +135,7 @@ namespace TesseractOCR
             /// </summary>
             public void Update()
             {
-                // New inserts and Update updates. The parameterless constructor leaves Mode at 0,
-                // which is New.
+                // New inserts and Update updates. The parameterless constructor leaves Mode at New.
                 if (Mode == SolutionCommon.WindowMode.New)
                 {
                     DataBaseAccess ClsSQLite = new DataBaseAccess(SolutionCommon.DbFilePath);
@@ -161,7 +160,6 @@ namespace TesseractOCR
             private void InsertReport()
             {
                 DataBaseAccess ClsSQLite = new DataBaseAccess(SolutionCommon.DbFilePath);
-                List<DataBaseAccess.ExecutionSQL> lstExecute = new List<DataBaseAccess.ExecutionSQL>();
 
                 DataBaseAccess.ExecutionSQL ExecutionSQL = new DataBaseAccess.ExecutionSQL();
                 ExecutionSQL.Type = DataBaseAccess.ExecutionSQL.SqlType.INSERT;
@@ -183,9 +181,7 @@ namespace TesseractOCR
                 ExecutionSQL.Parameters.Add(new DataBaseAccess.SQLPara("@txtReportTitle", this.strRptTitle));
                 ExecutionSQL.Parameters.Add(new DataBaseAccess.SQLPara("@txtRemarks", this.strRemarks));
                 ExecutionSQL.Parameters.Add(new DataBaseAccess.SQLPara("@intReportId", this.strRptId));
-                lstExecute.Add(ExecutionSQL);
 
-                // Only this single statement is executed; lstExecute is not passed.
                 ClsSQLite.ExecuteSQL_InsUpdDel(ExecutionSQL);
             }
 
@@ -195,7 +191,6 @@ namespace TesseractOCR
             private void UpdateReport()
             {
                 DataBaseAccess ClsSQLite = new DataBaseAccess(SolutionCommon.DbFilePath);
-                List<DataBaseAccess.ExecutionSQL> lstExecute = new List<DataBaseAccess.ExecutionSQL>();
 
                 DataBaseAccess.ExecutionSQL ExecutionSQL = new DataBaseAccess.ExecutionSQL();
                 ExecutionSQL.Type = DataBaseAccess.ExecutionSQL.SqlType.UPDATE;
@@ -210,9 +205,7 @@ namespace TesseractOCR
                 ExecutionSQL.Parameters.Add(new DataBaseAccess.SQLPara("@txtReportTitle", this.strRptTitle));
                 ExecutionSQL.Parameters.Add(new DataBaseAccess.SQLPara("@txtRemarks", this.strRemarks));
                 ExecutionSQL.Parameters.Add(new DataBaseAccess.SQLPara("@intReportId", this.strRptId));
-                lstExecute.Add(ExecutionSQL);
 
-                // Only this single statement is executed, as in InsertReport.
                 ClsSQLite.ExecuteSQL_InsUpdDel(ExecutionSQL);
             }
 
@@ -251,7 +244,7 @@ namespace TesseractOCR
             /// </summary>
             private void DeleteImageFile()
             {
-                string strDirPath = System.IO.Path.Combine(Environment.CurrentDirectory, "backgroundimage");
+                string strDirPath = System.IO.Path.Combine(Environment.CurrentDirectory, SolutionCommon.BackGroundImageDirectoryForReportDetail);
                 // The background file is named exactly by the report ID, with no extension, under
                 // the process's current directory. If the working directory changes, a different
                 // folder is looked at.
@@ -307,7 +300,7 @@ namespace TesseractOCR
         {
             // The function-key captions and handlers are attached when the page loads, not in the
             // constructor.
-            this.Loaded += pg01_0100_Main_Loaded_SetEventsToBaseWindow;
+            this.Loaded += pg02_0200_Rpt_Loaded_SetEventsToBaseWindow;
             this.dg.MouseDoubleClick += dg_MouseDoubleClick;
         }
 
@@ -315,7 +308,7 @@ namespace TesseractOCR
         {
         }
 
-        private void pg01_0100_Main_Loaded_SetEventsToBaseWindow(object sender, RoutedEventArgs e)
+        private void pg02_0200_Rpt_Loaded_SetEventsToBaseWindow(object sender, RoutedEventArgs e)
         {
             BaseWindow.btnF1.Content = "読取定義";
             BaseWindow.btnF1.Click += F1Button_Click;

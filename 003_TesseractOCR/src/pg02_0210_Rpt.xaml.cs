@@ -44,7 +44,7 @@ namespace TesseractOCR
                 //背景ファイルパスの取得
                 string currentPath = System.IO.Directory.GetCurrentDirectory();
 
-                string transferPath = System.IO.Path.Combine(currentPath, "backgroundimage");
+                string transferPath = System.IO.Path.Combine(currentPath, SolutionCommon.BackGroundImageDirectoryForReportDetail);
 
                 if (System.IO.Directory.Exists(transferPath))
                 {
@@ -147,12 +147,12 @@ namespace TesseractOCR
         /// </summary>
         private void SetEvents()
         {
-            this.Loaded += pg01_0100_Main_Loaded_SetEventsToBaseWindow;
+            this.Loaded += pg02_0210_Rpt_Loaded_SetEventsToBaseWindow;
         }
         /// <summary>
         /// 初期表示イベントのうち、基底ウィンドウに関する処理を行う
         /// </summary>
-        private void pg01_0100_Main_Loaded_SetEventsToBaseWindow(object sender, RoutedEventArgs e)
+        private void pg02_0210_Rpt_Loaded_SetEventsToBaseWindow(object sender, RoutedEventArgs e)
         {
             this.BaseWindow.btnF1.Content = "画像読込";
             this.BaseWindow.btnF1.Click += new RoutedEventHandler(F1Button_Click);
@@ -202,7 +202,7 @@ namespace TesseractOCR
                 //背景ファイルのコピーを行う
                 string currentPath = System.IO.Directory.GetCurrentDirectory();
 
-                string transferPath = Path.Combine(currentPath, "backgroundimage");
+                string transferPath = Path.Combine(currentPath, SolutionCommon.BackGroundImageDirectoryForReportDetail);
 
                 if (System.IO.Directory.Exists(transferPath) == false)
                 {
@@ -533,27 +533,27 @@ namespace TesseractOCR
                 ComboReadType.Add(new ProjectCommon.ComboboxItem
                 {
                     Name = "印字文字",
-                    Value = "01"
+                    Value = SolutionCommon.ReadType_01_PrintWords
                 });
                 ComboReadType.Add(new ProjectCommon.ComboboxItem
                 {
                     Name = "印字数字",
-                    Value = "02"
+                    Value = SolutionCommon.ReadType_02_PrintNumbers
                 });
                 ComboReadType.Add(new ProjectCommon.ComboboxItem
                 {
                     Name = "印字カタカナ",
-                    Value = "03"
+                    Value = SolutionCommon.ReadType_03_PrintKatakana
                 });
                 ComboReadType.Add(new ProjectCommon.ComboboxItem
                 {
                     Name = "印字ひらがな",
-                    Value = "04"
+                    Value = SolutionCommon.ReadType_04_PrintHiragana
                 });
                 ComboReadType.Add(new ProjectCommon.ComboboxItem
                 {
                     Name = "バーコード",
-                    Value = "09"
+                    Value = SolutionCommon.ReadType_09_Barcode
                 });
             }
             #endregion
@@ -895,19 +895,19 @@ namespace TesseractOCR
                         // the katakana list.
                         switch (_strreadType)
                         {
-                            case "03":
+                            case SolutionCommon.ReadType_03_PrintKatakana:
                                 //カタカナ
                                 this.strWhiteList = "アイウエオカキクケコサシスセソタチツテトナニヌネノハヒフヘホマミムメモヤャユュヨララリルレロワヲン";
                                 break;
-                            case "04":
+                            case SolutionCommon.ReadType_04_PrintHiragana:
                                 //ひらがな
                                 this.strWhiteList = "あいうえおかきくけこさしすせそたちつてとなにぬねのはひふへほまみむめもやゃゆゅよらりるれろわをん";
                                 break;
-                            case "02":
+                            case SolutionCommon.ReadType_02_PrintNumbers:
                                 //数字
                                 this.strWhiteList = "0123456789";
                                 break;
-                            case "09":
+                            case SolutionCommon.ReadType_09_Barcode:
                                 //バーコード
                                 break;
                         }

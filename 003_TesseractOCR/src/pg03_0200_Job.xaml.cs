@@ -517,7 +517,7 @@ namespace TesseractOCR
             {
                 // The temp folder is resolved against the current directory, so it depends on the
                 // process working directory at the time of deletion.
-                string strBasePath = Path.Combine(System.Environment.CurrentDirectory, "temp");
+                string strBasePath = Path.Combine(System.Environment.CurrentDirectory, Common.SolutionCommon.TempFolder);
                 string parentDir = Path.Combine(strBasePath, this.strJobId);
 
                 if (Directory.Exists(parentDir))
@@ -586,7 +586,7 @@ namespace TesseractOCR
                 // title lookup that it exists.
                 execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@intReportId", this.strRptId));
                 execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@txtJobName", this.strJobName));
-                execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@txtStatus", "0"));
+                execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@txtStatus", Common.SolutionCommon.Status_0_None));
                 execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@txtDownloadDateTime", ""));
                 execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@txtStartDateTime", ""));
                 execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@txtEndDateTime", ""));
@@ -636,7 +636,7 @@ namespace TesseractOCR
                 execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@txtFileName", dr["txtFileName"]));
                 execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@txtFilePath", dr["txtFilePath"]));
 
-                execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@txtStatus", "0"));
+                execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@txtStatus", Common.SolutionCommon.Status_0_None));
                 execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@txtStartDateTime",""));
                 execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@txtEndDateTime",""));
                 execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@txtInsertDateTime", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
@@ -664,7 +664,7 @@ namespace TesseractOCR
                 execSql.ExecuteSQL = strSQL;
 
                 execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@intJobId", this.strJobId));
-                execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@txtStatus", "0"));
+                execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@txtStatus", Common.SolutionCommon.Status_0_None));
 
                 return execSql;
             }
@@ -687,7 +687,7 @@ namespace TesseractOCR
                 execSql.ExecuteSQL = strSQL;
 
                 execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@intJobId", this.strJobId));
-                execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@txtStatus", "0"));
+                execSql.Parameters.Add(new Common.DataBaseAccess.SQLPara("@txtStatus", Common.SolutionCommon.Status_0_None));
 
                 return execSql;
             }
@@ -776,7 +776,7 @@ namespace TesseractOCR
 
         private void SetEvents()
         {
-            this.Loaded += pg01_0100_Main_Loaded_SetEventsToBaseWindow;
+            this.Loaded += pg03_0200_Job_Loaded_SetEventsToBaseWindow;
             this.dgFile.CurrentCellChanged += dgFile_CurrentCellChanged;
         }
 
@@ -805,7 +805,7 @@ namespace TesseractOCR
         /// <summary>
         /// 共通ボタンの設定
         /// </summary>
-        private void pg01_0100_Main_Loaded_SetEventsToBaseWindow(object sender, System.Windows.RoutedEventArgs e)
+        private void pg03_0200_Job_Loaded_SetEventsToBaseWindow(object sender, System.Windows.RoutedEventArgs e)
         {
             //F1ﾌｧｲﾙ追加
             this.BaseWindow.btnF1.Content = "ﾌｧｲﾙ追加";

@@ -301,7 +301,7 @@ namespace TesseractOCR
         {
             // The F-key buttons belong to BaseWindow, which is only reachable once the page is
             // loaded, so they are wired in Loaded and not in the constructor.
-            this.Loaded += pg01_0100_Main_Loaded_SetEventsToBaseWindow;
+            this.Loaded += pg03_0210_Job_Loaded_SetEventsToBaseWindow;
             
         }
 
@@ -326,7 +326,7 @@ namespace TesseractOCR
         #region コントロールイベント
 
 
-        private void pg01_0100_Main_Loaded_SetEventsToBaseWindow(object sender, RoutedEventArgs e)
+        private void pg03_0210_Job_Loaded_SetEventsToBaseWindow(object sender, RoutedEventArgs e)
         {
             // basewindowのボタンF1にイベントを設定
             BaseWindow.btnF1.Content = "前へ";

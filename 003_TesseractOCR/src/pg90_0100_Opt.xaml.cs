@@ -90,7 +90,7 @@ namespace TesseractOCR
                 foreach (DataRow row in ds.Tables[ExecutionSQL.TableName].Rows)
                 {
                     //最大読取件数
-                    if ( (int)row["intId"] == 1)
+                    if ( (int)row["intId"] == SolutionCommon.OptionId_MaxExecuteOcr)
                     {
                         strMaxReadItemCount = (string)row["txtValue"];
                         continue;
@@ -110,7 +110,7 @@ namespace TesseractOCR
 
                 // Only option id 1 is written. The value is stored as text, exactly as validated
                 // in F9Button_Click.
-                ListEx.Add(_GetUpdateExeSql(1, strMaxReadItemCount));
+                ListEx.Add(_GetUpdateExeSql(SolutionCommon.OptionId_MaxExecuteOcr, strMaxReadItemCount));
 
                 clsAccess.ExecuteSQL_InsUpdDel(ListEx);
 
@@ -183,7 +183,7 @@ namespace TesseractOCR
         /// </summary>
         private void SetEvents()
         {
-            this.Loaded += pg01_0100_Main_Loaded_SetEventsToBaseWindow;
+            this.Loaded += pg90_0100_Opt_Loaded_SetEventsToBaseWindow;
 
         }
 
@@ -196,7 +196,7 @@ namespace TesseractOCR
 
         #region コントロールイベント
         
-        private void pg01_0100_Main_Loaded_SetEventsToBaseWindow(object sender, RoutedEventArgs e)
+        private void pg90_0100_Opt_Loaded_SetEventsToBaseWindow(object sender, RoutedEventArgs e)
         {
 
 

@@ -267,9 +267,8 @@ namespace Common
         /// <returns></returns>
         public int GetNewJobId()
         {
-            // Works like GetNewReportId but on the job counter table; the variable named for
-            // reports holds the job id here.
-            int intReportId = 0;
+            // Works like GetNewReportId but on the job counter table.
+            int intJobId = 0;
             try
             {
                 //SQLite接続
@@ -293,22 +292,22 @@ namespace Common
                             if (dbExists)
                             {
                                 //intJobId
-                                intReportId = (int)(long)reader["intJobId"];
+                                intJobId = (int)(long)reader["intJobId"];
                             }
                             reader.Close();
                         }
                         //新IDを1足す
-                        intReportId += 1;
+                        intJobId += 1;
                         //IDを更新
                         if (dbExists)
                         {
                             // Without a WHERE clause this updates every row, which assumes the
                             // table holds only one job counter row.
-                            cm.CommandText = " UPDATE M_DistributionJobId SET intJobId = " + intReportId.ToString();
+                            cm.CommandText = " UPDATE M_DistributionJobId SET intJobId = " + intJobId.ToString();
                         }
                         else
                         {
-                            cm.CommandText = " INSERT INTO M_DistributionJobId(intJobId) Values(" + intReportId.ToString() + ") ";
+                            cm.CommandText = " INSERT INTO M_DistributionJobId(intJobId) Values(" + intJobId.ToString() + ") ";
                         }
 
                         //更新実行
@@ -318,7 +317,7 @@ namespace Common
                     }
                 }
                 // Idを戻す
-                return intReportId;
+                return intJobId;
             }
             catch (Exception)
             {

@@ -163,24 +163,22 @@ namespace TesseractOCR.controls
         /// <returns></returns>
         private bool _inputCheck(string text)
         {
-            CsTextBox tarCon = this;
-
             // With no mode set, every input passes and no regex is built.
-            if (tarCon.Mode == InputMode.None)
+            if (this.Mode == InputMode.None)
                 return true;
 
             string strRegex = "";//正規表現の正規表現
-            if (tarCon.Mode == InputMode.Number)
+            if (this.Mode == InputMode.Number)
             {
                 //数値値(カンマOK)
                 strRegex = @"[^0-9,]+";
             }
-            else if (tarCon.Mode == InputMode.NumberOnly)
+            else if (this.Mode == InputMode.NumberOnly)
             {
                 //数値のみ
                 strRegex = @"[^0-9]+";
             }
-            else if (tarCon.Mode == InputMode.Zip)
+            else if (this.Mode == InputMode.Zip)
             {
                 //数値(ハイフンOK)
                 strRegex = @"[^0-9\-]+";

@@ -30,7 +30,7 @@ namespace TesseractOCR
         private void SetEvents()
         {
             //Loaded
-            this.Loaded += pg01_0100_Main_Loaded_SetEventsToBaseWindow;
+            this.Loaded += pg03_0100_Job_Loaded_SetEventsToBaseWindow;
 
             //Control Event
             //検索
@@ -66,7 +66,7 @@ namespace TesseractOCR
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void pg01_0100_Main_Loaded_SetEventsToBaseWindow(object sender, RoutedEventArgs e)
+        private void pg03_0100_Job_Loaded_SetEventsToBaseWindow(object sender, RoutedEventArgs e)
         {
             BaseWindow.btnF1.Content = "新規";
             // Handlers are added with +=, so each Loaded event adds another subscription; if
@@ -107,11 +107,11 @@ namespace TesseractOCR
 
             // The id is passed on as the string form of the grid cell, so the receiving page gets
             // exactly what the query returned (0 when the column was null).
-            String intJobId = "";
+            String strJobId = "";
             if (selectedRow != null)
             {
                 // intJobIdを取得
-                intJobId = selectedRow["intJobId"].ToString();
+                strJobId = selectedRow["intJobId"].ToString();
             }
             else
             {
@@ -122,7 +122,7 @@ namespace TesseractOCR
             }
 
             //OCRジョブ登録画面へ遷移
-            BaseWindow baseWindow = new BaseWindow(new pg03_0200_Job(intJobId));
+            BaseWindow baseWindow = new BaseWindow(new pg03_0200_Job(strJobId));
             baseWindow.Owner = this.BaseWindow;
             baseWindow.Show();
         }
@@ -292,11 +292,11 @@ namespace TesseractOCR
             {
                 get
                 {
-                    return _strRptName;
+                    return _strRptTitle;
                 }
                 set
                 {
-                    _strRptName = value;
+                    _strRptTitle = value;
                     NotifyPropertyChanged("strRptTitle");
                 }
             }
@@ -317,7 +317,7 @@ namespace TesseractOCR
             /// 帳票ID・帳票名・備考のテキストボックスのバインド項目
             /// </summary>
             private string _strRptId = "";
-            private string _strRptName = "";
+            private string _strRptTitle = "";
             private string _strRemarks = "";
 
             /// <summary>
