@@ -290,9 +290,9 @@ namespace OCR
             // TryInverted also tries light-on-dark codes, and TryHarder spends more time per
             // image. Both slow decoding down in exchange for a better hit rate.
             var reader = new BarcodeReader { 
-                TryInverted = true,
                 Options = new DecodingOptions
                 {
+                    TryInverted = true,
                     TryHarder = true
                 }
             };
