@@ -300,17 +300,17 @@ namespace TesseractOCR
         private void F8Button_Click(object sender, RoutedEventArgs e)
         {
             // SaveFileDialogのインスタンスを生成
-            var ofd = new Microsoft.Win32.SaveFileDialog();
+            var sfd = new Microsoft.Win32.SaveFileDialog();
 
             // ファイルダイアログを表示
-            ofd.Title = "帳票定義ファイルの出力先を指定してください。";
-            ofd.Filter = "xmlファイル|*.xml|すべてのファイル|*.*";
+            sfd.Title = "帳票定義ファイルの出力先を指定してください。";
+            sfd.Filter = "xmlファイル|*.xml|すべてのファイル|*.*";
 
-            var result = ofd.ShowDialog();
+            var result = sfd.ShowDialog();
             if (result == true)
             {
                 //帳票レイアウト定義のエクスポートを行う
-                this.ExportFile(ofd);
+                this.ExportFile(sfd);
 
                 ProjectCommon.ShowMessage(BaseWindow, "帳票定義のエクスポートが完了しました。", MessageBoxButton.OK);
             }
